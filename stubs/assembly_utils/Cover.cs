@@ -1,6 +1,5 @@
 // Stand-in for the game's cover check (assembly_utils): rays from a point, blocked by spherical
 // obstacles that the host's part adds to Obstacles.
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -17,8 +16,8 @@ public static class Cover
         int blocked = 0;
         for (int i = 0; i < Rays; i++)
         {
-            float angle = i * 2f * (float)Math.PI / Rays;
-            if (Blocked(start, new Vector3((float)Math.Cos(angle), 0f, (float)Math.Sin(angle)))) blocked++;
+            float angle = i * 2f * Mathf.PI / Rays;
+            if (Blocked(start, new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)))) blocked++;
         }
         coverPercentage = (float)blocked / Rays;
         underRoof = Blocked(start, Vector3.up);
@@ -28,7 +27,7 @@ public static class Cover
     private static bool Blocked(Vector3 start, Vector3 direction) => Obstacles.Exists(obstacle =>
     {
         var toObstacle = obstacle - start;
-        float along = Math.Max(0f, Math.Min(RayLength, toObstacle.x * direction.x + toObstacle.y * direction.y + toObstacle.z * direction.z));
+        float along = Mathf.Clamp(toObstacle.x * direction.x + toObstacle.y * direction.y + toObstacle.z * direction.z, 0f, RayLength);
         var miss = toObstacle - direction * along;
         return miss.x * miss.x + miss.y * miss.y + miss.z * miss.z < ObstacleRadius * ObstacleRadius;
     });
