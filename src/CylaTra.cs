@@ -133,12 +133,12 @@ namespace CylaTra.BeehiveClearance
             // Hover text is only requested while the cursor is on a hive, so this 0.25 s window
             // lets Update keep showing the hovered hive's status between hover calls.
             instance.lastHovered = hive; instance.hoverUntil = Time.time + 0.25f;
-            if (hive.m_coverPoint == null || !Evaluate(hive.m_coverPoint.position, out float clear)) return;
+            if (hive.m_coverPoint == null || !Evaluate(hive.m_coverPoint.position, out float cover)) return;
             // Cover is the blocked fraction (0..1), so open space is 1 - cover; e.g. cover 0.3
             // with m_maxCover 0.7 shows 70% open, needs >30%, green. A limit of zero or less is
             // treated as no limit.
-            float limit = hive.m_maxCover; string color = limit <= 0f || clear < limit ? "green" : "red";
-            result += "\n<color=" + color + ">Open space: " + Mathf.RoundToInt((1f - clear) * 100f) + "% (needs >" + Mathf.RoundToInt((1f - limit) * 100f) + "%)</color>";
+            float limit = hive.m_maxCover; string color = limit <= 0f || cover < limit ? "green" : "red";
+            result += "\n<color=" + color + ">Open space: " + Mathf.RoundToInt((1f - cover) * 100f) + "% (needs >" + Mathf.RoundToInt((1f - limit) * 100f) + "%)</color>";
         }
 
         private void Update()
@@ -184,11 +184,11 @@ namespace CylaTra.BeehiveClearance
             if (Time.time >= nextSample)
             {
                 nextSample = Time.time + 0.1f;
-                if (Evaluate(sample, out float clear))
+                if (Evaluate(sample, out float cover))
                 {
                     float limit = hive.m_maxCover;
-                    hasEnoughSpace = limit <= 0f || clear < limit;
-                    status = (preview ? "Placement: " : "Hive: ") + Mathf.RoundToInt((1f - clear) * 100f) + "% open (needs >" + Mathf.RoundToInt((1f - limit) * 100f) + "%); " + (hasEnoughSpace ? "enough space" : "needs more open space");
+                    hasEnoughSpace = limit <= 0f || cover < limit;
+                    status = (preview ? "Placement: " : "Hive: ") + Mathf.RoundToInt((1f - cover) * 100f) + "% open (needs >" + Mathf.RoundToInt((1f - limit) * 100f) + "%); " + (hasEnoughSpace ? "enough space" : "needs more open space");
                 }
                 else status = "Hive cover check unavailable";
             }
